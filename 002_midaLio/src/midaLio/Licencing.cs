@@ -145,7 +145,7 @@ namespace midaLio
         /// <returns>return true if the card has met the requirements of its licence file, false otherwise</returns>
         public bool IsAllowed()
         {
-            bool validOutput = LicenceManagerSettings.GetInstance().GetLicenceStatus() == LicenceStatus.Licensed || IsInTrial() || IsValid() && LicenceManagerSettings.GetInstance().GetLicenceStatus() != LicenceStatus.LicenceRevoked && !(LicenceManagerSettings.GetInstance().GetLicenceStatus() == LicenceStatus.LicenceExpired);
+            bool validOutput = LicenceManagerSettings.GetInstance().GetLicenceStatus() == LicenceStatus.Valid || IsInTrial() || IsValid() && LicenceManagerSettings.GetInstance().GetLicenceStatus() != LicenceStatus.LicenceRevoked && !(LicenceManagerSettings.GetInstance().GetLicenceStatus() == LicenceStatus.LicenceExpired);
 
             if (LicenceManagerSettings.IsTrialLimitEnabled())
             {
@@ -203,7 +203,7 @@ namespace midaLio
             
             LicenceManagerSettings.GetInstance().SetLastError(null);
             
-            if (LicenceManagerSettings.GetInstance().GetLicenceStatus() == LicenceStatus.Licensed)
+            if (LicenceManagerSettings.GetInstance().GetLicenceStatus() == LicenceStatus.Valid)
                 return;
             
             if (LicenceManagerSettings.GetInstance().GetLicenceStatus() == LicenceStatus.LicenceRevoked)

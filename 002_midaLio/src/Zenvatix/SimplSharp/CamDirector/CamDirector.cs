@@ -6,6 +6,8 @@ using midaLio;
 
 namespace Zenvatix.SimplSharp.CamDirector
 {
+    public delegate void StatusDelegate(ushort code, SimplSharpString reason);
+
     public class CamDirector : IDisposable
     {
         private string _ipAddress;

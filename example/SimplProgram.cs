@@ -61,11 +61,12 @@ public static class SimplProgram
     public static bool SetInput(SplusObject module, string name, string value)
     {
         int digital = Array.IndexOf(DigitalInputs, name);
+        int serial = Array.IndexOf(SerialInputs, name);
         ushort level;
         if (digital >= 0 && ushort.TryParse(value, out level))
             module.m_DigitalInputList[(uint) digital].Value = level;
-        else if (Array.IndexOf(SerialInputs, name) >= 0)
-            module.m_StringInputList[(uint) Array.IndexOf(SerialInputs, name)].Value = value;
+        else if (serial >= 0)
+            module.m_StringInputList[(uint) serial].Value = value;
         else
             return false;
         return true;

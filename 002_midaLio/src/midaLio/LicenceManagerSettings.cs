@@ -200,10 +200,11 @@ namespace midaLio
             var handler = _LicenceChanged;
             if (handler != null)
             {
+                int remainingDays = GetRemainingDays();
                 var args = new LicenceChangedEventArgs();
                 args.SetIsValid(HasValidKey());
-                args.SetIsTrial(IsTrial());
-                args.SetRemainingDays(GetRemainingDays());
+                args.SetIsTrial(remainingDays > 0);
+                args.SetRemainingDays(remainingDays);
                 args.SetStatus(GetLicenceStatus());
                 handler(this, args);
             }

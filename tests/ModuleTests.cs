@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Crestron.SimplSharp;
 using UserModule_CAMDIRECTOR_PROCESSING_UNIT__ZENVATIX__V1_03;
 using Xunit;
@@ -115,6 +117,29 @@ public sealed class ModuleTests : IDisposable
         Set("LIVEMODE", "1");
         Assert.Equal("1", _outputs["COMMANDFAILED"]);
         Assert.Contains("Unable to send command after multiple attempts", TakeLog());
+    }
+
+    [Fact]
+    public void AnErrorPageInsteadOfJsonFromTheUnitEndsInFailure()
+    {
+        int port = FreePort();
+        var server = new HttpListener();
+        server.Prefixes.Add($"http://127.0.0.1:{port}/");
+        server.Start();
+        Task.Run(() =>
+        {
+            while (true)
+            {
+                var context = server.GetContext();
+                context.Response.StatusCode = 500;
+                context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("<html><body>Internal Server Error</body></html>"));
+                context.Response.Close();
+            }
+        });
+        Start(port: port);
+        Set("LIVEMODE", "1");
+        server.Close();
+        Assert.Equal(("Command failed", "1"), (_outputs.GetValueOrDefault("STATUS$"), _outputs["COMMANDFAILED"]));
     }
 
     [Fact]

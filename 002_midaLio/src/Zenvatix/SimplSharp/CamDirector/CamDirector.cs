@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using Crestron.SimplSharp;
 using Crestron.SimplSharp.Net.Http;
 using Newtonsoft.Json;
@@ -210,7 +211,7 @@ namespace Zenvatix.SimplSharp.CamDirector
             };
 
             var authJson = JsonConvert.SerializeObject(auth);
-            header.AddHeader(new HttpHeader("Content-Length", authJson.Length.ToString()));
+            header.AddHeader(new HttpHeader("Content-Length", Encoding.UTF8.GetByteCount(authJson).ToString()));
             header.AddHeader(new HttpHeader("Content-Type", "application/json"));
             req.ContentString = authJson;
             req.Header = header;
@@ -312,7 +313,7 @@ namespace Zenvatix.SimplSharp.CamDirector
                 Log.WriteError("CamDirector", apiMethodName, serverResponse.Message);
                 responseError = ResponseStatus.Fail;
             }
-            catch (JsonSerializationException serializationException)
+            catch (JsonException serializationException)
             {
                 Log.WriteError("CamDirector", apiMethodName, serializationException.Message);
                 responseError = ResponseStatus.JSONDeserializeError;
@@ -397,7 +398,7 @@ namespace Zenvatix.SimplSharp.CamDirector
 
         private bool TryCommandCheck(ResponseStatus responseError, string methodName)
         {
-            if (_tryCounter >= 2)
+            if (_tryCounter >= 2 && (responseError == ResponseStatus.UnableToCreateHeader || responseError == ResponseStatus.SessionExpired))
             {
                 _tryCounter = 0;
                 ResponseCheck((ResponseStatus) StatusCodes.MaxAttemptsReached, methodName);

@@ -113,7 +113,7 @@ namespace Zenvatix.SimplSharp.CamDirector
                 return;
             }
 
-            if (string.IsNullOrEmpty($"{input}"))
+            if (string.IsNullOrEmpty(input))
             {
                 ResponseCheck((ResponseStatus) StatusCodes.NullId, apiMethodName);
                 return;
@@ -137,7 +137,7 @@ namespace Zenvatix.SimplSharp.CamDirector
                 return;
             }
 
-            if (string.IsNullOrEmpty($"{input}"))
+            if (string.IsNullOrEmpty(input))
             {
                 ResponseCheck((ResponseStatus) StatusCodes.NullId, apiMethodName);
                 return;
@@ -161,7 +161,7 @@ namespace Zenvatix.SimplSharp.CamDirector
                 return;
             }
 
-            if (string.IsNullOrEmpty($"{input}"))
+            if (string.IsNullOrEmpty(input))
             {
                 ResponseCheck((ResponseStatus) StatusCodes.NullId, apiMethodName);
                 return;
@@ -235,8 +235,7 @@ namespace Zenvatix.SimplSharp.CamDirector
                 // Got back
                 if (response == null)
                 {
-                    responseError = ResponseStatus.NullServiceResponse;
-                    return responseError;
+                    return ResponseStatus.NullServiceResponse;
                 }
 
                 responseBody = response.ContentString;
@@ -247,21 +246,18 @@ namespace Zenvatix.SimplSharp.CamDirector
                 if (httpException.Response == null)
                 {
                     Log.WriteDebugIfEnabled(_debug, "CamDirector", apiMethodName, "Http is null");
-                    responseError = ResponseStatus.UnableToCreateHeader;
-                    return responseError;
+                    return ResponseStatus.UnableToCreateHeader;
                 }
 
                 Log.WriteDebugIfEnabled(_debug, "CamDirector", apiMethodName, "Error Code: {0}", httpException.Response.Code);
                 if (httpException.Response.Code == 404)
                 {
-                    responseError = ResponseStatus.UnknownCommand;
-                    return responseError;
+                    return ResponseStatus.UnknownCommand;
                 }
 
                 if (httpException.Response.Code == 401)
                 {
-                    responseError = ResponseStatus.SessionExpired;
-                    return responseError;
+                    return ResponseStatus.SessionExpired;
                 }
 
                 responseBody = httpException.Response.ContentString;
@@ -270,13 +266,11 @@ namespace Zenvatix.SimplSharp.CamDirector
             {
                 if (e.Message.Contains("No such host is known"))
                 {
-                    responseError = ResponseStatus.InvalidHostAddress;
-                    return responseError;
+                    return ResponseStatus.InvalidHostAddress;
                 }
 
                 Log.WriteError("CamDirector", apiMethodName, e.Message);
-                responseError = ResponseStatus.Undefined;
-                return responseError;
+                return ResponseStatus.Undefined;
             }
 
             if (string.IsNullOrEmpty(responseBody))
@@ -296,8 +290,7 @@ namespace Zenvatix.SimplSharp.CamDirector
                     {
                         //Update latest live Token
                         AuthToken = authResponse.Body.Token;
-                        responseError = ResponseStatus.Success;
-                        return responseError;
+                        return ResponseStatus.Success;
                     }
                 }
 
@@ -306,8 +299,7 @@ namespace Zenvatix.SimplSharp.CamDirector
 
                 if (serverResponse.ErrorCode == -1)
                 {
-                    responseError = ResponseStatus.Success;
-                    return responseError;
+                    return ResponseStatus.Success;
                 }
 
                 Log.WriteError("CamDirector", apiMethodName, serverResponse.Message);
@@ -326,12 +318,12 @@ namespace Zenvatix.SimplSharp.CamDirector
         {
             if (responseError == ResponseStatus.Success)
             {
-                SendCommandStatus((int) StatusCodes.Success, "Command succeeded");
+                SendCommandStatus(StatusCodes.Success, "Command succeeded");
                 Log.WriteNotice("CamDirector", apiMethodName, "Command succeded");
             }
             else
             {
-                SendCommandStatus((int) StatusCodes.Fail, "Command failed");
+                SendCommandStatus(StatusCodes.Fail, "Command failed");
                 switch (responseError)
                 {
                     case ResponseStatus.SessionExpired:
@@ -429,7 +421,7 @@ namespace Zenvatix.SimplSharp.CamDirector
         private void TryCommandStatus(string apiMethodName)
         {
             Log.WriteError("CamDirector", apiMethodName, "Inhibiting event - Licence has expired!");
-            SendCommandStatus((int) StatusCodes.Trial, "Inhibiting event - Licence has expired!");
+            SendCommandStatus(StatusCodes.Trial, "Inhibiting event - Licence has expired!");
         }
 
         private void SendCommandStatus(int status, string information)
